@@ -102,12 +102,15 @@ namespace BrivoRa
                 }
                 try
                 {
+                    int organisationsCount = 0;
                     //if Organisations option is selected then only contact from Organisations will be fetch
                     if (mSettings.Organisations == true)
                     {
-                        // Each call fetches the list from the start again, so a later batch walks
-                        // the records that earlier batches already read.
-                        foreach (Dictionary<string, Object> c in workbooks.get("crm/organisations", null, null).getData())
+                        // Each call fetches the list again and passes over the records that earlier
+                        // batches already examined, organisations first.
+                        var organisations = workbooks.get("crm/organisations", null, null).getData();
+                        organisationsCount = organisations.Length;
+                        foreach (Dictionary<string, Object> c in organisations.Skip(countTotal))
                         {
                             var name = c["name"];
                             var contactObjectId = c["object_ref"];
@@ -134,7 +137,7 @@ namespace BrivoRa
                     //if People option is selected then only contact from People will be fetch
                     if (mSettings.People == true && aList.Count < aRequestSize)
                     {
-                        foreach (Dictionary<string, Object> c in workbooks.get("crm/people", null, null).getData())
+                        foreach (Dictionary<string, Object> c in workbooks.get("crm/people", null, null).getData().Skip(countTotal - organisationsCount))
                         {
                             var name = c["name"];
                             var contactFirstName = c["person_first_name"];

@@ -66,10 +66,10 @@ namespace BrivoRa.Tests
         }
 
         [Fact]
-        public void BothTypesGiveOrganisationsThenPeople()
+        public void BothTypesInSmallBatchesGiveEachRowOnceInOrder()
         {
             TDatasourceWorkbooks datasource = new TDatasourceWorkbooks();
-            List<string[]> rows = Import(datasource, "{ 'Organisations': true, 'People': true }", Data, 10);
+            List<string[]> rows = Import(datasource, "{ 'Organisations': true, 'People': true }", Data, 2);
             Assert.Equal(new[] { Acme, Cole, Ann, Kay }, rows);
         }
 
