@@ -252,11 +252,10 @@ namespace BrivoRa
 
                 string[] row = new string[5] { contactObjectId, null, contactMainPhone, contactAltPhone, contactMobilePhone };
 
-                // The name parts are not null-checked; a null part throws, and the catch below
-                // returns null for the whole record.
-                string contactLastName = aContactLastName.ToString();
-                string contactFirstName = aContactFirstName.ToString();
-                string contactMiddleName = aContactMiddleName.ToString();
+                // A missing name part counts as empty, so the name fallback below still applies.
+                string contactLastName = aContactLastName?.ToString() ?? "";
+                string contactFirstName = aContactFirstName?.ToString() ?? "";
+                string contactMiddleName = aContactMiddleName?.ToString() ?? "";
                 // The name is built from its parts, e.g. "Ann", "B", "Lee" gives "Ann B Lee"; the
                 // "name" field is used only when the last name is empty.
                 if (contactLastName != "")

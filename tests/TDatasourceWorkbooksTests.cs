@@ -17,7 +17,7 @@ namespace BrivoRa.Tests
             'crm/people': [
                 { 'object_ref': 'P1', 'name': 'Ann Lee', 'person_first_name': 'Ann', 'person_middle_name': 'B', 'person_last_name': 'Lee',
                   'main_location[telephone]': '411', 'home_location[telephone]': '412', 'main_location[mobile]': '413' },
-                { 'object_ref': 'P2', 'name': 'Dr Kay', 'person_first_name': '', 'person_middle_name': '', 'person_last_name': '',
+                { 'object_ref': 'P2', 'name': 'Dr Kay', 'person_first_name': null, 'person_middle_name': null, 'person_last_name': '',
                   'main_location[telephone]': '421', 'home_location[telephone]': null, 'main_location[mobile]': '423' },
                 { 'object_ref': 'P3', 'name': 'Tom Ray', 'person_first_name': 'Tom', 'person_middle_name': '', 'person_last_name': 'Ray',
                   'main_location[telephone]': '', 'home_location[telephone]': '432', 'main_location[mobile]': null }
