@@ -46,8 +46,7 @@ namespace BrivoRa
         }
 
         /// <summary>
-        /// Returns null when construction throws, after logging; callers use the result without a
-        /// null check.
+        /// Logs and rethrows when construction throws, so the caller gets the real error.
         /// </summary>
         protected WorkbooksApi Login()
         {
@@ -72,9 +71,9 @@ namespace BrivoRa
             }
             catch (Exception e)
             {
-                FireLogEvent(TDatasourceLogLevelEnum.ddllError, "Error while creating the Workbooks API object: " + new object[] { e } + "error" + 4096);
+                FireLogEvent(TDatasourceLogLevelEnum.ddllError, "Error while creating the Workbooks API object: " + e.Message + "error" + 4096);
                 FireLogEvent(TDatasourceLogLevelEnum.ddllDebug, "Stacktrace: " + e.StackTrace);
-                return null;
+                throw;
             }
         }
 
@@ -166,7 +165,8 @@ namespace BrivoRa
                 {
                     FireLogEvent(TDatasourceLogLevelEnum.ddllDebug, string.Format("Exception while getting records: {0}", e.Message));
                     FireLogEvent(TDatasourceLogLevelEnum.ddllDebug, string.Format("Stacktrace: {0}", e.StackTrace));
-                    // Marks the import failed; returning false also ends batching.
+                    // Logs out and marks the import failed; returning false also ends batching.
+                    workbooks.logout();
                     Failed = true;
                     return false;
                 }
