@@ -25,9 +25,9 @@ namespace BrivoRa
         private TWorkbooksDatasourceSettings mSettings;
 
         //Check if the type of record id selected with Organisations and People options
-        protected bool PartyType(bool Organisations, bool People)
+        protected bool IsPartyTypeSelected(bool aOrganisations, bool aPeople)
         {
-            if (!Organisations && !People)
+            if (!aOrganisations && !aPeople)
             {
                 return false;
             }
@@ -346,7 +346,7 @@ namespace BrivoRa
             }
             else
             {
-                if (!PartyType(mSettings.Organisations, mSettings.People))
+                if (!IsPartyTypeSelected(mSettings.Organisations, mSettings.People))
                 {
                     throw new ArgumentException("No type was found.");
                 }
