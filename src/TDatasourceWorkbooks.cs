@@ -50,22 +50,20 @@ namespace BrivoRa
         /// </summary>
         protected WorkbooksApi Login()
         {
-            Dictionary<string, Object> _props = new Dictionary<string, Object>();
-            bool verify_peer = true;
-            WorkbooksApi workbooks = null;
+            Dictionary<string, Object> props = new Dictionary<string, Object>();
 
-            _props.Add("service", Url);
-            _props.Add("user_agent", User_Agent);
-            _props.Add("verify_peer", verify_peer);
+            props.Add("service", Url);
+            props.Add("user_agent", User_Agent);
+            props.Add("verify_peer", true);
             // The key is sent only when it is non-empty; otherwise the API object is created
             // without one.
             if (mSettings.Api_Key != null && mSettings.Api_Key != "")
             {
-                _props.Add("api_key", mSettings.Api_Key);
+                props.Add("api_key", mSettings.Api_Key);
             }
             try
             {
-                workbooks = new WorkbooksApi(_props);
+                WorkbooksApi workbooks = new WorkbooksApi(props);
                 FireLogEvent(TDatasourceLogLevelEnum.ddllInfo, "Workbooks: " + workbooks.Service);
                 return workbooks;
             }
@@ -366,16 +364,14 @@ namespace BrivoRa
             if (mSettings.Organisations == true)
             {
                 var totalContactsOrg = workbooks.get("crm/organisations", null, null).getData();
-                int? countOrg = (totalContactsOrg.Length);
-                total += countOrg;
+                total += totalContactsOrg.Length;
             }
 
             if (mSettings.People == true)
             {
                 var totalContactsPeople = workbooks.get("crm/people", null, null).getData();
 
-                int? countPeople = (totalContactsPeople.Length);
-                total += countPeople;
+                total += totalContactsPeople.Length;
             }
 
             return total;
